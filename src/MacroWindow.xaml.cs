@@ -58,7 +58,7 @@ namespace CalleVan
                 case 3: // Shortcut
                     frameOption.Navigate(shortcutMacro);
                     break;
-                case 4: // Unassigned
+                case 4: // Disabled
                     frameOption.Navigate(null);
                     break;
                 default:

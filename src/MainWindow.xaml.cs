@@ -52,6 +52,17 @@ namespace CalleVan
             InitializeComponent();
             SoftwareLabel1.Content = "1.03";
             keyboardModel = new KeyboardModel();
+            // Each key takes its own part of the keyboard picture, frame included.
+            BitmapSource kbBitmap = (BitmapSource)kbImage.Source;
+            foreach (SingleKey key in keyboardModel.Keys)
+            {
+                key.setOriginalBitmap(new CroppedBitmap(kbBitmap, new Int32Rect(key.PosX - SingleKey.HIGHLIGHT_THICK, key.PosY - SingleKey.HIGHLIGHT_THICK,
+                    key.Width + 2 * SingleKey.HIGHLIGHT_THICK, key.Height + 2 * SingleKey.HIGHLIGHT_THICK)));
+                key.setHighlightBitmap();
+            }
+            keyboardModel.ShowVisualEffect = true;
+            // EffectStatus -1 lets the first tick paint every key in macro mode.
+            keyboardModel.stopAllEffect();
 
             this.DataContext = keyboardModel;
             _hidConversion = new HidConversion(1);

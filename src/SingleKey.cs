@@ -27,6 +27,18 @@ namespace CalleVan
         }
         public const int HIGHLIGHT_THICK = 5;
 
+        /// <summary>
+        /// ProgramMode values; each is also the key's ProgramValue slot for that mode.
+        /// </summary>
+        public enum Mode
+        {
+            MODE_DEFAULT = 0,
+            MODE_MACRO = 1,
+            MODE_MULTIMEDIA = 2,
+            MODE_SHORTCUT = 3,
+            MODE_DISABLED = 4
+        }
+
         public ObservableCollection<KeyCode> _keyCodeList;
 
         //includes outer selected area
