@@ -28,12 +28,12 @@ namespace CalleVan
         private const byte CMD_MUSIC_LEVELS = 0x08;      // six levels
         private const int WRITE_MACRO_HEADER = 5;        // report id, command, total, offset, count
 
-        public const int HID_OK = 0;
-        public const int HID_NO_DEVICE = 1;
-        public const int HID_OPEN_FAILED = 2;
-        public const int HID_IO_ERROR = 3;
-        public const int HID_TIMEOUT = 4;
-        public const int HID_LAYER_FAILED = 5;
+        private const int HID_OK = 0;
+        private const int HID_NO_DEVICE = 1;
+        private const int HID_OPEN_FAILED = 2;
+        private const int HID_IO_ERROR = 3;
+        private const int HID_TIMEOUT = 4;
+        private const int HID_LAYER_FAILED = 5;
 
         private readonly int _vid;
         private readonly int _pid;
