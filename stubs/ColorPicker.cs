@@ -49,7 +49,6 @@ namespace Xceed.Wpf.Toolkit
             base.OnClick();
             using (WinForms.ColorDialog dialog = new WinForms.ColorDialog())
             {
-                dialog.FullOpen = true;
                 if (SelectedColor.HasValue)
                 {
                     Color c = SelectedColor.Value;
