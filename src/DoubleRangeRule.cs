@@ -11,8 +11,8 @@ namespace CalleVan
     /// </summary>
     public class DoubleRangeRule : ValidationRule
     {
-        public float Min { get; set; }
-        public float Max { get; set; }
+        public double Min { get; set; }
+        public double Max { get; set; }
 
         public override ValidationResult Validate(object value, CultureInfo cultureInfo)
         {

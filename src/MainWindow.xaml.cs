@@ -602,7 +602,7 @@ namespace CalleVan
             // _TargetKey is set here for the color menu handlers.
             if (!keyboardModel.MacroMode && this.keyboardModel.LedOption == 7)
             {
-                Button btn = e.Source as Button;
+                Button btn = sender as Button;
                 _TargetKey = btn.DataContext as SingleKey;
                 if (this.keyboardModel.LedOption == 7 && (_TargetKey.ButtonShape == 253 || _TargetKey.ButtonShape == 255))
                 {
@@ -1144,6 +1144,7 @@ namespace CalleVan
 								{
 									break;
 								}
+								cur._keyCodeList.Clear();
 								// Each entry is Mode, then the HidCode high and low bytes. A 0xFF
 								// in a Mode slot marks the end of the padded block.
 								while (j < Constants.CodeLimit * 3)
