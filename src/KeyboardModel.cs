@@ -164,6 +164,7 @@ namespace CalleVan
         /// </summary>
         private void AssignColumnNumber(ObservableCollection<SingleKey> keys)
         {
+            TotalColumns = 0;
             foreach (SingleKey key in keys)
             {
                 if (key.Legend.Equals("Esc") ||
@@ -341,9 +342,9 @@ namespace CalleVan
                     key.Column = 21;
                 }
 
-                // TotalColumns is a field that keeps its value between calls: each call raises it
-                // to the highest column seen and then adds one. The constructor builds two
-                // profiles, so it is 22 after the first call and 23 after the second.
+                // TotalColumns is counted afresh on each call: it is raised to the highest column
+                // seen and then one is added. The constructor builds two profiles, and both give
+                // 22.
                 if (key.Column > TotalColumns)
                 {
                     TotalColumns = key.Column;
@@ -1732,15 +1733,15 @@ namespace CalleVan
             RainbowRGB = new Color[TotalColumns];
 
             // The first two segments have c13 columns each; the last segment also takes the
-            // remainder. Example with TotalColumns = 23: c13 = 7, t3 = 14, r1 = 255/7 = 36 and r2
-            // = 255/(7+2) = 28.
+            // remainder. Example with TotalColumns = 22: c13 = 7, t3 = 14, r1 = 255/7 = 36 and r2
+            // = 255/(7+1) = 31.
             int c13 = TotalColumns / 3;
             int c23 = c13;
             int t3 = 2 * c13;
 
             // The integer steps keep every component within 0 to 255, as Color.FromArgb requires.
             // With the numbers above, n = 6 gives (39,216,0), n = 7 gives (0,255,0), n = 14 gives
-            // (0,0,255) and n = 22 gives (224,0,31).
+            // (0,0,255) and n = 21 gives (217,0,38).
             int r1 = 255 / c13;
             int r2 = 255 / (c13 + TotalColumns % 3);
 
@@ -1864,12 +1865,13 @@ namespace CalleVan
                 this.stopSoundEffect();
             }
             // IsCapturing guards against starting a second capture while one is running. Calling
-            // this again on the same card only resets the key colours and effect state.
+            // this again on the same card only resets the key colours and effect state. With no
+            // card selected nothing is captured, so IsCapturing stays false.
             if (!IsCapturing)
             {
-                IsCapturing = true;
                 if (SoundCardName != "")
                 {
+                    IsCapturing = true;
                     Console.WriteLine("new SoundCapture");
                     soundCapture = new SoundCapture(SoundCardName);
                     // FftCalculated is attached before startCapture, so no frame can arrive before

@@ -504,7 +504,10 @@ namespace CalleVan
                 }
 
                 n++;
+                endPoint.Dispose();
             }
+            defaultMic.Dispose();
+            enumerator.Dispose();
 
         }
 

@@ -236,9 +236,9 @@ namespace CalleVan
 
             if (curItem.Mode == Constants._CodeModes.CODE_MODE_TIME)
             {
-                // The editor shows the bare number of seconds without the unit text. Example:
-                // HidCode 1500 is shown as "1.50".
-                curItem.Name = String.Format("{0:F2}", curItem.HidCode / 1000.0f);
+                // The editor shows the bare number of seconds without the unit text. A delay is
+                // stored in tenths of a second. Example: HidCode 15 is shown as "1.5".
+                curItem.Name = String.Format("{0:F1}", curItem.HidCode / 10.0f);
                 e.Cancel = false;
             }              
             else
@@ -265,8 +265,8 @@ namespace CalleVan
 
                 try
                 {
-                    // The value is clamped to 0..60 s, and unparsable text becomes 0. Messages are
-                    // avoided because this handler can run twice per edit.
+                    // The value is clamped to 0..20 s, the delay menu's cap, and unparsable text
+                    // becomes 0. Messages are avoided because this handler can run twice per edit.
                     Num = Constants.GetFloat(curItem.Name, 0f); 
                 }
                 catch (Exception)
@@ -279,16 +279,16 @@ namespace CalleVan
                     Num = 0.0f;
                     curItem.Name = "0";
                 }
-                else if(Num>60.0f)
+                else if(Num>20.0f)
                 {
-                    Num = 60.0f;
-                    curItem.Name = "60";
+                    Num = 20.0f;
+                    curItem.Name = "20";
                 }
 
-                // Stored in thousandths. Example: 2.5 becomes 2500, and 75 is clamped to 60, which
-                // becomes 60000.
-                curItem.HidCode = (int)(Math.Round(Num, 2)*1000);
-                curItem.Name = String.Format("{0:F2} {1}", Num, CalleVan.Properties.Resources.ResourceManager.GetString("Second"));
+                // Stored in tenths. Example: 2.5 becomes 25, and 75 is clamped to 20, which
+                // becomes 200.
+                curItem.HidCode = (int)Math.Round(Num * 10);
+                curItem.Name = String.Format("{0:F1} {1}", curItem.HidCode / 10.0f, CalleVan.Properties.Resources.ResourceManager.GetString("Second"));
             }
         }
 
@@ -323,6 +323,8 @@ namespace CalleVan
                     {
                         _pressedKeys.Add(keyName);
                         _keyCodeList.Add(new KeyCode() { Mode = Constants._CodeModes.CODE_MODE_PRESS, Name = keyName, HidCode = code });
+                        // An insert-recording goes on after this down.
+                        _insertIndex = _keyCodeList.Count;
 
                         // Update List
                         RefreshKeyCodeList();
@@ -333,12 +335,15 @@ namespace CalleVan
                         int curSize = 0;
                         curSize = getCurrentKeycodeSize();
                         // At the size limit, recording is stopped directly by unchecking the
-                        // toggle and removing the hook, without going through the Record command.
-                        // The key is swallowed.
+                        // toggle and removing the hook, without going through the Record command,
+                        // so the reset that the command does is done here too. The key is
+                        // swallowed.
                         if (curSize >= Constants.CodeLimit)
                         {
                             recordButton.IsChecked = false;
                             _kbHook.unhook();
+                            _originalInsertIndex = -1;
+                            recordButton.Content = CalleVan.Properties.Resources.ResourceManager.GetString("MacroRecord");
 
                             QModernMessageBox.Show(CalleVan.Properties.Resources.ResourceManager.GetString("Msg_TooManyCodes"), "Macro Assignment"
                                 , QModernMessageBox.QModernMessageBoxButtons.Ok, ModernMessageboxIcons.Info);
@@ -560,13 +565,13 @@ namespace CalleVan
             _insertIndex = lbKeycodeList.SelectedIndex - 1;
 
             // Needs a selected item: the selected entry is read below.
-            if(_delayError)
+            if(_delayError || lbKeycodeList.SelectedIndex == -1)
             {
                 return;
             }
             // Converted to tenths of a second, the unit the 200 cap uses. Example: 0.5 gives 5,
             // and the validated maximum of 20 gives 200.
-            float delaySec = float.Parse(_delayText)*10.0f;
+            float delaySec = float.Parse(_delayText, System.Globalization.CultureInfo.InvariantCulture)*10.0f;
             int delayNum = (int)delaySec;
 
             // Implement alternative solution to 'delay' issue -- merge with prev (or next) 'delay' command.
@@ -608,14 +613,14 @@ namespace CalleVan
             }
 
             // This index is the item after the selection. The bounds check covers a selection that
-            // is the last item.
+            // is the last item. Like delay before, it needs a selected item.
             _insertIndex = lbKeycodeList.SelectedIndex + 1;
 
-            if (_delayError)
+            if (_delayError || lbKeycodeList.SelectedIndex == -1)
             {
                 return;
             }
-            float delaySec = float.Parse(_delayText)*10.0f;           
+            float delaySec = float.Parse(_delayText, System.Globalization.CultureInfo.InvariantCulture)*10.0f;           
             int delayNum = (int)delaySec;
 
             // Should merge with prev/next 'delay' command, to reduce the code size.

@@ -109,6 +109,13 @@ namespace CalleVan
             this.Close();
         }
 
+        protected override void OnClosed(EventArgs e)
+        {
+            // Disposing hides the tray icon, so none is left behind once the window closes.
+            this._nIcon.Dispose();
+            base.OnClosed(e);
+        }
+
         // 
         // left mouse button click event
         // 
@@ -350,7 +357,7 @@ namespace CalleVan
                 {
                     // The System.Drawing bitmap becomes a WPF image source by saving it as PNG
                     // into memory and decoding that stream.
-                    System.Drawing.Image image = cur.getEffectBitmap(false);
+                    System.Drawing.Image image = cur.getEffectBitmap(cur.Highlight);
                     BitmapImage bi = new BitmapImage();
                     bi.BeginInit();
                     MemoryStream ms = new MemoryStream();
@@ -914,11 +921,12 @@ namespace CalleVan
                             {
                                 // A delay entry (Mode 0x01) takes two bytes, the 0xED marker and
                                 // then its value; any other entry takes one. An entry that would
-                                // run past the 256-byte buffer ends the list.
+                                // fill the 256-byte buffer past 255 bytes, the most the byte
+                                // counter holds, ends the list.
                                 int needed = keycode.Mode == 0x01 ? 2 : 1;
-                                if (numData + needed > macroData.Length)
+                                if (numData + needed > macroData.Length - 1)
                                 {
-                                    QModernMessageBox.Show(Properties.Resources.Msg_TooManyCodes, "Macro Update", QModernMessageBox.QModernMessageBoxButtons.OK, ModernMessageboxIcons.Warning, true);
+                                    Dispatcher.Invoke(() => QModernMessageBox.Show(Properties.Resources.Msg_TooManyCodes, "Macro Update", QModernMessageBox.QModernMessageBoxButtons.OK, ModernMessageboxIcons.Warning, true));
                                     break;
                                 }
                                 if(keycode.Mode == 0x01)
@@ -931,7 +939,7 @@ namespace CalleVan
                                 macroData[numData++] = (Byte)keycode.HidCode;
                                 if(numData > Constants.CodeLimit)
                                 {
-                                    QModernMessageBox.Show(Properties.Resources.Msg_TooManyCodes, "Macro Update", QModernMessageBox.QModernMessageBoxButtons.OK, ModernMessageboxIcons.Warning, true);
+                                    Dispatcher.Invoke(() => QModernMessageBox.Show(Properties.Resources.Msg_TooManyCodes, "Macro Update", QModernMessageBox.QModernMessageBoxButtons.OK, ModernMessageboxIcons.Warning, true));
                                 }
                             }
 
@@ -1366,11 +1374,12 @@ namespace CalleVan
                 worker.ProgressChanged += worker_UpdateMacroProgressChanged;
                 worker.RunWorkerCompleted += delegate (object o, RunWorkerCompletedEventArgs e1)
                 {
-                    // The UI is enabled again only if the worker neither threw nor was cancelled.
-                    if (e1.Error == null && !e1.Cancelled)
+                    // The UI is enabled again however the worker ended; an error it threw is shown.
+                    if (e1.Error != null)
                     {
-                        this.enableUI(true);
+                        QModernMessageBox.Show(e1.Error.Message, "Macro Update", QModernMessageBox.QModernMessageBoxButtons.OK, ModernMessageboxIcons.Warning, true);
                     }
+                    this.enableUI(true);
 
                 };
                 worker.RunWorkerAsync();

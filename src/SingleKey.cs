@@ -315,7 +315,7 @@ namespace CalleVan
             }
 
             g.DrawImage(OriginalBitmap, 0, 0, Width + HIGHLIGHT_THICK * 2, Height + HIGHLIGHT_THICK * 2);
-            if (Highlight)
+            if (highlight)
             {
                 g.DrawImage(HighlightBitmap, 0, 0, Width + HIGHLIGHT_THICK * 2, Height + HIGHLIGHT_THICK * 2);
             }

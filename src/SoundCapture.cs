@@ -20,6 +20,7 @@ namespace CalleVan
         public bool isCapturing { get; set; }
 
         private WasapiLoopbackCapture CaptureInstance;
+        private MMDevice _device;
         private bool bMusicOn = true;
         private int _nMusicOffCounts;
 
@@ -38,18 +39,22 @@ namespace CalleVan
             {
                 if (endpoint.FriendlyName == soundCard)
                 {
+                    _device = endpoint;
                     CaptureInstance = new WasapiLoopbackCapture(endpoint);
                     CaptureInstance.DataAvailable += waveIn_DataAvailable;
-                    // The capture is disposed when recording stops, so a stopped instance cannot
-                    // be started again.
-                    CaptureInstance.RecordingStopped += (s, a) => {
-                        WasapiLoopbackCapture loopback = s as WasapiLoopbackCapture;
-                        loopback.Dispose();
-                    };
+                    // The capture is disposed when recording stops; stopCapture puts a new one on
+                    // the same device in its place, so capture can be started again.
+                    CaptureInstance.RecordingStopped += captureStopped;
                     break;
                 }
             }
         }
+        private void captureStopped(object s, StoppedEventArgs a)
+        {
+            WasapiLoopbackCapture loopback = s as WasapiLoopbackCapture;
+            loopback.Dispose();
+        }
+
         public void assigneEventHandler(EventHandler<FftEventArgs> func)
         {
             sampleAggregator.FftCalculated += new EventHandler<FftEventArgs>(func);
@@ -57,12 +62,12 @@ namespace CalleVan
 
         public void startCapture()
         {
-            isCapturing = true;
             if (CaptureInstance != null)
             {
                 try
                 {
                     CaptureInstance.StartRecording();
+                    isCapturing = true;
                 }
                 catch (System.Runtime.InteropServices.COMException ex)
                 {
@@ -120,6 +125,9 @@ namespace CalleVan
             if (CaptureInstance != null)
             {
                 CaptureInstance.StopRecording();
+                CaptureInstance = new WasapiLoopbackCapture(_device);
+                CaptureInstance.DataAvailable += waveIn_DataAvailable;
+                CaptureInstance.RecordingStopped += captureStopped;
             }
                 isCapturing = false;
         }

@@ -36,7 +36,7 @@ namespace ModernMessageBoxLib
 
         /// <summary>
         /// With topMost set, the box is shown on top of every window, which also suits the callers
-        /// that have no window of their own (a worker thread, the sound capture).
+        /// that have no window of their own (the sound capture).
         /// </summary>
         public static ModernMessageboxResult Show(string text, string title, QModernMessageBoxButtons buttons, ModernMessageboxIcons icon, bool topMost)
         {

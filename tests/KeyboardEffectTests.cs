@@ -240,6 +240,18 @@ namespace CalleVan.Tests
         }
 
         [Fact]
+        public void MusicEffectWithNoSoundCardPaintsTheKeysAndStopsCleanly()
+        {
+            KeyboardModel model = CreateModel();
+
+            model.runSoundEffect();
+            Assert.All(model.Keys, k => Assert.Equal(LedEffects.Music, k.LedEffectStatus));
+
+            model.stopSoundEffect();
+            Assert.Equal("", model.BeingCatpuredSoundCardName);
+        }
+
+        [Fact]
         public void StopAllEffectLeavesKeysWhiteAndMarksTheStop()
         {
             KeyboardModel model = CreateModel();
