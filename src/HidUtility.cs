@@ -125,7 +125,7 @@ namespace CalleVan
             return run(stream => send(stream, CMD_SET_LED_MODE, mode, color, brightness, speed));
         }
 
-        public int setLedCustomerizedColor(byte index, byte r, byte g, byte b)
+        public int setLedCustomizedColor(byte index, byte r, byte g, byte b)
         {
             return run(stream => send(stream, CMD_SET_LED_COLOR, index, r, g, b));
         }
@@ -135,7 +135,7 @@ namespace CalleVan
             return run(stream => send(stream, CMD_SAVE_LED_COLOR));
         }
 
-        public int writeMuic(byte[] levels)
+        public int writeMusic(byte[] levels)
         {
             return run(stream => send(stream, CMD_MUSIC_LEVELS, levels));
         }

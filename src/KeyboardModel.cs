@@ -13,7 +13,7 @@ namespace CalleVan
         public int Pid = 36994;
 
         public string SoundCardName = "";
-        public string BeingCatpuredSoundCardName = "";
+        public string BeingCapturedSoundCardName = "";
 
         /// <summary>
         /// The code assumes six rows in several places: KeysPerRow, the explosion arrays, the music
@@ -1858,8 +1858,8 @@ namespace CalleVan
             // If a capture is recorded for a different card than the one now selected, the old
             // capture is stopped first. That clears IsCapturing so the block below starts a
             // capture on the new card.
-            if (BeingCatpuredSoundCardName != "" && 
-                BeingCatpuredSoundCardName != SoundCardName &&
+            if (BeingCapturedSoundCardName != "" && 
+                BeingCapturedSoundCardName != SoundCardName &&
                 soundCapture != null)
             {
                 this.stopSoundEffect();
@@ -1876,9 +1876,9 @@ namespace CalleVan
                     soundCapture = new SoundCapture(SoundCardName);
                     // FftCalculated is attached before startCapture, so no frame can arrive before
                     // the handler is in place.
-                    soundCapture.assigneEventHandler(FftCalculated);
+                    soundCapture.assignEventHandler(FftCalculated);
                     soundCapture.startCapture();
-                    BeingCatpuredSoundCardName = SoundCardName;
+                    BeingCapturedSoundCardName = SoundCardName;
                 }
             }
         }
@@ -1886,7 +1886,7 @@ namespace CalleVan
         public void stopSoundEffect()
         {
             Console.WriteLine("stopSoundEffect");
-            // Stops only when a capture was marked as running. BeingCatpuredSoundCardName keeps
+            // Stops only when a capture was marked as running. BeingCapturedSoundCardName keeps
             // the last card name.
             if (IsCapturing)
             {
@@ -1990,8 +1990,8 @@ namespace CalleVan
             }
 
             int counter = 0;
-            int[] tmp1 = new int[6];
-            byte[] tmp2 = new byte[6];
+            int[] musicLevels = new int[6];
+            byte[] musicBytes = new byte[6];
             for (int row = 0; row < 6; ++row)
             {
                 // Row 0 (bass) has full scale 130, the other rows 100. Anything louder is cut to
@@ -2002,11 +2002,11 @@ namespace CalleVan
                     {
                         FFTResult[row] = 130;
                     }
-                    // tmp1 is the level on a fixed 22-step scale for the keyboard; FFTResult
+                    // musicLevels is the level on a fixed 22-step scale for the keyboard; FFTResult
                     // becomes the number of preview keys to light in this row. Floor acts on an
                     // integer product, so only the final rounding matters. Example: bass 65 gives
                     // 65*22/130 = 11 steps and 65*20/130 = 10 lit keys.
-                    tmp1[row] = Convert.ToInt32(Math.Floor((double)(FFTResult[row] * KeysPerRow4Music)) / 130);
+                    musicLevels[row] = Convert.ToInt32(Math.Floor((double)(FFTResult[row] * KeysPerRow4Music)) / 130);
                     FFTResult[row] = Convert.ToInt32(Math.Floor((double)(FFTResult[row] * KeysPerRow[row])) / 130);
                 }
                 else
@@ -2017,12 +2017,12 @@ namespace CalleVan
                     }
                     // Example: level 50 gives 50*22/100 = 11 steps, while 50*21/100 = 10.5 rounds
                     // half to even, to 10 lit keys of 21.
-                    tmp1[row] = Convert.ToInt32(Math.Floor((double)(FFTResult[row] * KeysPerRow4Music)) / 100);
+                    musicLevels[row] = Convert.ToInt32(Math.Floor((double)(FFTResult[row] * KeysPerRow4Music)) / 100);
                     FFTResult[row] = Convert.ToInt32(Math.Floor((double)(FFTResult[row] * KeysPerRow[row])) / 100);
                 }
 
-                // tmp1 is at most KeysPerRow4Music (22), so the byte cast never truncates.
-                tmp2[row] = (byte)tmp1[row];
+                // musicLevels is at most KeysPerRow4Music (22), so the byte cast never truncates.
+                musicBytes[row] = (byte)musicLevels[row];
 
                 if (ShowVisualEffect)
                 {
@@ -2081,18 +2081,18 @@ namespace CalleVan
                     // 0x20 therefore acts as OR: bits 5 to 7 carry the row index (row 0 adds
                     // nothing) and bits 0 to 4 carry the level. For example, row 2 at level 11
                     // becomes 0x4B.
-                    tmp2[1] = (byte)(tmp2[1] ^ 0x20);
-                    tmp2[2] = (byte)(tmp2[2] ^ 0x40);
-                    tmp2[3] = (byte)(tmp2[3] ^ 0x60);
-                    tmp2[4] = (byte)(tmp2[4] ^ 0x80);
-                    tmp2[5] = (byte)(tmp2[5] ^ 0xa0);
-                    Console.WriteLine("\t{0}, {1}, {2}, {3}, {4}, {5}", tmp2[0], tmp2[1], tmp2[2], tmp2[3], tmp2[4], tmp2[5]);
+                    musicBytes[1] = (byte)(musicBytes[1] ^ 0x20);
+                    musicBytes[2] = (byte)(musicBytes[2] ^ 0x40);
+                    musicBytes[3] = (byte)(musicBytes[3] ^ 0x60);
+                    musicBytes[4] = (byte)(musicBytes[4] ^ 0x80);
+                    musicBytes[5] = (byte)(musicBytes[5] ^ 0xa0);
+                    Console.WriteLine("\t{0}, {1}, {2}, {3}, {4}, {5}", musicBytes[0], musicBytes[1], musicBytes[2], musicBytes[3], musicBytes[4], musicBytes[5]);
 
                     // Opens a new HidUtility for every send and writes only when Init returns 0.
                     HidUtility hidUtility = new HidUtility(3897, Pid);
                     if (hidUtility.Init() == 0)
                     {
-                        hidUtility.writeMuic(tmp2);
+                        hidUtility.writeMusic(musicBytes);
                     }
                     // The timestamp is taken even when Init did not return 0, so a failed open
                     // also waits the full 100 ms before the next try.

@@ -445,7 +445,7 @@ namespace CalleVan
 
             var enumerator = new MMDeviceEnumerator();
             // The default console output device, used only to preselect its button.
-            MMDevice defaultMic = enumerator.GetDefaultAudioEndpoint(
+            MMDevice defaultDevice = enumerator.GetDefaultAudioEndpoint(
                    NAudio.CoreAudioApi.DataFlow.Render,
                    NAudio.CoreAudioApi.Role.Console);
 
@@ -461,7 +461,7 @@ namespace CalleVan
                     // as the default. The five buttons share one panel, so only the last one
                     // checked stays selected. Each check raises soundCard_Checked, which stores
                     // the name in the model.
-                    if (defaultMic.FriendlyName == endPoint.FriendlyName)
+                    if (defaultDevice.FriendlyName == endPoint.FriendlyName)
                     {
                         soundCard1.IsChecked = true;
                     }
@@ -470,7 +470,7 @@ namespace CalleVan
                 {
                     soundCard2.Content = endPoint.FriendlyName;
                     soundCard2.Visibility = Visibility.Visible;
-                    if (defaultMic.FriendlyName == endPoint.FriendlyName)
+                    if (defaultDevice.FriendlyName == endPoint.FriendlyName)
                     {
                         soundCard2.IsChecked = true;
                     }
@@ -479,7 +479,7 @@ namespace CalleVan
                 {
                     soundCard3.Content = endPoint.FriendlyName;
                     soundCard3.Visibility = Visibility.Visible;
-                    if (defaultMic.FriendlyName == endPoint.FriendlyName)
+                    if (defaultDevice.FriendlyName == endPoint.FriendlyName)
                     {
                         soundCard3.IsChecked = true;
                     }
@@ -488,7 +488,7 @@ namespace CalleVan
                 {
                     soundCard4.Content = endPoint.FriendlyName;
                     soundCard4.Visibility = Visibility.Visible;
-                    if (defaultMic.FriendlyName == endPoint.FriendlyName)
+                    if (defaultDevice.FriendlyName == endPoint.FriendlyName)
                     {
                         soundCard4.IsChecked = true;
                     }
@@ -497,7 +497,7 @@ namespace CalleVan
                 {
                     soundCard5.Content = endPoint.FriendlyName;
                     soundCard5.Visibility = Visibility.Visible;
-                    if (defaultMic.FriendlyName == endPoint.FriendlyName)
+                    if (defaultDevice.FriendlyName == endPoint.FriendlyName)
                     {
                         soundCard5.IsChecked = true;
                     }
@@ -506,7 +506,7 @@ namespace CalleVan
                 n++;
                 endPoint.Dispose();
             }
-            defaultMic.Dispose();
+            defaultDevice.Dispose();
             enumerator.Dispose();
 
         }

@@ -571,8 +571,8 @@ namespace CalleVan
             }
             // Converted to tenths of a second, the unit the 200 cap uses. Example: 0.5 gives 5,
             // and the validated maximum of 20 gives 200.
-            float delaySec = float.Parse(_delayText, System.Globalization.CultureInfo.InvariantCulture)*10.0f;
-            int delayNum = (int)delaySec;
+            float delayTenths = float.Parse(_delayText, System.Globalization.CultureInfo.InvariantCulture)*10.0f;
+            int delayNum = (int)delayTenths;
 
             // Implement alternative solution to 'delay' issue -- merge with prev (or next) 'delay' command.
             if(_keyCodeList[lbKeycodeList.SelectedIndex].Mode == Constants._CodeModes.CODE_MODE_TIME)
@@ -620,8 +620,8 @@ namespace CalleVan
             {
                 return;
             }
-            float delaySec = float.Parse(_delayText, System.Globalization.CultureInfo.InvariantCulture)*10.0f;           
-            int delayNum = (int)delaySec;
+            float delayTenths = float.Parse(_delayText, System.Globalization.CultureInfo.InvariantCulture)*10.0f;           
+            int delayNum = (int)delayTenths;
 
             // Should merge with prev/next 'delay' command, to reduce the code size.
             if(_keyCodeList[lbKeycodeList.SelectedIndex].Mode == Constants._CodeModes.CODE_MODE_TIME)
@@ -655,7 +655,7 @@ namespace CalleVan
         /// delay directly after either one. Example: deleting A down in [A down, 0.1, A up, 0.2, B
         /// down] leaves [B down].
         /// </summary>
-        private void deletMI_Click(object sender, RoutedEventArgs e)
+        private void deleteMI_Click(object sender, RoutedEventArgs e)
         {
             int selectIndex = lbKeycodeList.SelectedIndex;
             int matchIndex = -1;

@@ -321,9 +321,9 @@ namespace CalleVan
 
             for (int i = 0; i < keyItemsControl.Items.Count; i++)
             {
-                ContentPresenter myListBoxItem = (keyItemsControl.ItemContainerGenerator.ContainerFromIndex(i)) as ContentPresenter;
-                System.Windows.Controls.Image img = FindVisualChild<System.Windows.Controls.Image>(myListBoxItem);
-                SingleKey cur = (SingleKey)myListBoxItem.DataContext;
+                ContentPresenter container = (keyItemsControl.ItemContainerGenerator.ContainerFromIndex(i)) as ContentPresenter;
+                System.Windows.Controls.Image img = FindVisualChild<System.Windows.Controls.Image>(container);
+                SingleKey cur = (SingleKey)container.DataContext;
                 // A highlight change always repaints the key and clears the flag. Otherwise, a
                 // transparent key is skipped unless it shows the music effect. A constant key
                 // repaints only once after EffectConstants is set. Blink and music keys repaint
@@ -950,8 +950,8 @@ namespace CalleVan
                         ret = hidUtility.writeMacro(macroData, numData); 
 						if (ret != 0)
 						{
-                            string aa = string.Format("worker_DoUpdateMacro returns error: {0}", cur.Index);
-                            worker.ReportProgress(0, aa);
+                            string message = string.Format("worker_DoUpdateMacro returns error: {0}", cur.Index);
+                            worker.ReportProgress(0, message);
                             return;
 						}
                         (sender as BackgroundWorker).ReportProgress((++k * 100 / keyboardModel.TotalKeys));
@@ -988,7 +988,7 @@ namespace CalleVan
         /// Sends every key's custom color, then saves the colors on the device. Keys with
         /// ButtonShape 0xFF or 0xFD, and keys set to NO_Color, are not sent.
         /// </summary>
-        void worker_DoUpdateCustomerizedColors(object sender, DoWorkEventArgs e)
+        void worker_DoUpdateCustomizedColors(object sender, DoWorkEventArgs e)
         {
             HidUtility hidUtility = new HidUtility(Vid, Pid);
             int ret = 0;
@@ -1009,10 +1009,10 @@ namespace CalleVan
                         {
                             continue;
                         }
-                        ret = hidUtility.setLedCustomerizedColor(cur.Index, cur.LedCustomizedColor.R, cur.LedCustomizedColor.G, cur.LedCustomizedColor.B);
+                        ret = hidUtility.setLedCustomizedColor(cur.Index, cur.LedCustomizedColor.R, cur.LedCustomizedColor.G, cur.LedCustomizedColor.B);
                         if (ret != 0)
                         {
-                            Console.WriteLine("worker_DoUpdateCustomerizedColors returns error: {0}", cur.Index);
+                            Console.WriteLine("worker_DoUpdateCustomizedColors returns error: {0}", cur.Index);
                             // The first failing key stops the loop, and its return code is
                             // reported in hex below.
                             break;
@@ -1022,8 +1022,8 @@ namespace CalleVan
                 }
                 if(ret != 0)
                 {
-                    string aa = string.Format("Set Color Error: {0:X}", ret);
-                    worker.ReportProgress(0, aa);
+                    string message = string.Format("Set Color Error: {0:X}", ret);
+                    worker.ReportProgress(0, message);
                     return;
                     
                 }
@@ -1035,8 +1035,8 @@ namespace CalleVan
                 }
                 else
                 {
-                    string aa = string.Format("Save Color Error: {0:X}", ret);
-                    worker.ReportProgress(0, aa);
+                    string message = string.Format("Save Color Error: {0:X}", ret);
+                    worker.ReportProgress(0, message);
                     return;
                     
                 }
@@ -1047,7 +1047,7 @@ namespace CalleVan
                 return;
             }
         }
-        void worker_UpdateCustomerizedColorsProgressChanged(object sender, ProgressChangedEventArgs e)
+        void worker_UpdateCustomizedColorsProgressChanged(object sender, ProgressChangedEventArgs e)
         {
             progressBar1.Value = e.ProgressPercentage;
             if (e.UserState is string)
@@ -1198,8 +1198,8 @@ namespace CalleVan
         private int saveMainFile(string strSaveFileName)
         {
             byte[] coreBuf = Enumerable.Repeat((byte)0xFF, 32).ToArray();
-            byte[] macroBuf = new byte[3];
-            byte[] rgbBuf = Enumerable.Repeat((byte)0xFF, Constants.CodeLimit * 3).ToArray(); ;
+            byte[] macroKeys = new byte[3];
+            byte[] macroBuf = Enumerable.Repeat((byte)0xFF, Constants.CodeLimit * 3).ToArray(); ;
             int first = 0;
             coreBuf[0] = 0x19;
             coreBuf[1] = 0x78;
@@ -1213,44 +1213,44 @@ namespace CalleVan
             coreBuf[15] = keyboardModel.LedBright;
             coreBuf[16] = keyboardModel.LedColor;
 
-            byte[] strBuf = Enumerable.Repeat((byte)0xFF, 765).ToArray();
+            byte[] rgbBuf = Enumerable.Repeat((byte)0xFF, 765).ToArray();
             foreach (var cur in keyboardModel.Keys)
             {
-                strBuf[cur.Index * 3 + 0] = cur.LedCustomizedColor.R;
-                strBuf[cur.Index * 3 + 1] = cur.LedCustomizedColor.G;
-                strBuf[cur.Index * 3 + 2] = cur.LedCustomizedColor.B;
+                rgbBuf[cur.Index * 3 + 0] = cur.LedCustomizedColor.R;
+                rgbBuf[cur.Index * 3 + 1] = cur.LedCustomizedColor.G;
+                rgbBuf[cur.Index * 3 + 2] = cur.LedCustomizedColor.B;
             }
 
             using (Stream source = File.Open(strSaveFileName, FileMode.Create))
             {
 				source.Write(coreBuf, 0, coreBuf.Length);
-				source.Write(strBuf, 0, strBuf.Length);
+				source.Write(rgbBuf, 0, rgbBuf.Length);
 
                 // Only keys that are not in default mode get a record.
                 foreach (var cur in keyboardModel.Keys)
                 {
                     if (cur.ProgramMode != (byte)SingleKey.Mode.MODE_DEFAULT)
                     {
-                        macroBuf = Enumerable.Repeat((byte)0x00, 3).ToArray();
-                        macroBuf[0] = cur.Index;
-                        macroBuf[1] = cur.ProgramMode;
-                        macroBuf[2] = (Byte)cur.ProgramValue[cur.ProgramMode];
-                        source.Write(macroBuf, 0, macroBuf.Length);
+                        macroKeys = Enumerable.Repeat((byte)0x00, 3).ToArray();
+                        macroKeys[0] = cur.Index;
+                        macroKeys[1] = cur.ProgramMode;
+                        macroKeys[2] = (Byte)cur.ProgramValue[cur.ProgramMode];
+                        source.Write(macroKeys, 0, macroKeys.Length);
                         if (cur.ProgramMode == (int)SingleKey.Mode.MODE_MACRO)
                         {
                             first = 0;
                             // The macro block is a fixed CodeLimit * 3 bytes prefilled with 0xFF,
                             // which importMainFile reads as the end of the list.
-                            rgbBuf = Enumerable.Repeat((byte)0xFF, Constants.CodeLimit * 3).ToArray();
+                            macroBuf = Enumerable.Repeat((byte)0xFF, Constants.CodeLimit * 3).ToArray();
                             foreach (var keycode in cur._keyCodeList)
                             {
-                                rgbBuf[first++] = keycode.Mode;
+                                macroBuf[first++] = keycode.Mode;
                                 // HidCode is stored high byte first, so 0x0105 is written as 01
                                 // 05.
-                                rgbBuf[first++] = (byte)(keycode.HidCode >> 8);
-                                rgbBuf[first++] = (byte)(keycode.HidCode & 0xFF);
+                                macroBuf[first++] = (byte)(keycode.HidCode >> 8);
+                                macroBuf[first++] = (byte)(keycode.HidCode & 0xFF);
                             }
-                            source.Write(rgbBuf, 0, rgbBuf.Length);
+                            source.Write(macroBuf, 0, macroBuf.Length);
                         }
                     }
                 }
@@ -1482,8 +1482,8 @@ namespace CalleVan
                     BackgroundWorker worker = new BackgroundWorker();
 
                     worker.WorkerReportsProgress = true;
-                    worker.DoWork += worker_DoUpdateCustomerizedColors;
-                    worker.ProgressChanged += worker_UpdateCustomerizedColorsProgressChanged;
+                    worker.DoWork += worker_DoUpdateCustomizedColors;
+                    worker.ProgressChanged += worker_UpdateCustomizedColorsProgressChanged;
                     worker.RunWorkerCompleted += delegate (object o, RunWorkerCompletedEventArgs e1)
                     {
                         if (e1.Error == null && !e1.Cancelled)

@@ -55,7 +55,7 @@ namespace CalleVan
             loopback.Dispose();
         }
 
-        public void assigneEventHandler(EventHandler<FftEventArgs> func)
+        public void assignEventHandler(EventHandler<FftEventArgs> func)
         {
             sampleAggregator.FftCalculated += new EventHandler<FftEventArgs>(func);
         }

@@ -248,7 +248,7 @@ namespace CalleVan.Tests
             Assert.All(model.Keys, k => Assert.Equal(LedEffects.Music, k.LedEffectStatus));
 
             model.stopSoundEffect();
-            Assert.Equal("", model.BeingCatpuredSoundCardName);
+            Assert.Equal("", model.BeingCapturedSoundCardName);
         }
 
         [Fact]
