@@ -31,7 +31,7 @@ namespace CalleVan
             try
             {
 
-                number = double.Parse((string)value, CultureInfo.InvariantCulture);
+                number = double.Parse(valStr, CultureInfo.InvariantCulture);
                 // One decimal place at most. Example: 0.25 * 10 = 2.5, which is not whole and is
                 // rejected.
                 double multiplier = number * 10.0f;

@@ -1912,7 +1912,7 @@ namespace CalleVan
             // [50,80), [80,105), [105,387), [387,500), [500,753), [753,964).
             for (int i = 50; i < 80; ++i)
             {
-                intensities[0] += (float)Math.Abs(e.Result[i].X);
+                intensities[0] += Math.Abs(e.Result[i].X);
                 if (Math.Abs(e.Result[i].X) > 0.0001)
                 {
                     count++;
@@ -1924,7 +1924,7 @@ namespace CalleVan
             count = 1;
             for (int i = 80; i < 105; ++i)
             {
-                intensities[1] += (float)Math.Abs(e.Result[i].X);
+                intensities[1] += Math.Abs(e.Result[i].X);
                 if (Math.Abs(e.Result[i].X) > 0.0001)
                 {
                     count++;
@@ -1936,7 +1936,7 @@ namespace CalleVan
             count = 1;
             for (int i = 105; i < 387; ++i)
             {
-                intensities[2] += (float)Math.Abs(e.Result[i].X);
+                intensities[2] += Math.Abs(e.Result[i].X);
                 if (Math.Abs(e.Result[i].X) > 0.0001)
                 {
                     count++;
@@ -1948,7 +1948,7 @@ namespace CalleVan
             count = 1;
             for (int i = 387; i < 500; ++i)
             {
-                intensities[3] += (float)Math.Abs(e.Result[i].X);
+                intensities[3] += Math.Abs(e.Result[i].X);
                 if (Math.Abs(e.Result[i].X) > 0.0001)
                 {
                     count++;
@@ -1960,7 +1960,7 @@ namespace CalleVan
             count = 1;
             for (int i = 500; i < 753; ++i)
             {
-                intensities[4] += (float)Math.Abs(e.Result[i].X);
+                intensities[4] += Math.Abs(e.Result[i].X);
                 if (Math.Abs(e.Result[i].X) > 0.0001)
                 {
                     count++;
@@ -1972,7 +1972,7 @@ namespace CalleVan
             count = 1;
             for (int i = 753; i < 964; ++i)
             {
-                intensities[5] += (float)Math.Abs(e.Result[i].X);
+                intensities[5] += Math.Abs(e.Result[i].X);
                 if (Math.Abs(e.Result[i].X) > 0.0001)
                 {
                     count++;

@@ -80,7 +80,7 @@ namespace CalleVan
             // removing codes here leaves the key's list unchanged until OK.
             _keyCodeList = new ObservableCollection<KeyCode>(selectedKey._keyCodeList);
             lbKeycodeList.ItemsSource = _keyCodeList;
-            ((INotifyCollectionChanged)this.lbKeycodeList.Items).CollectionChanged += new NotifyCollectionChangedEventHandler(lbKeycodeList_CollectionChanged);
+            ((INotifyCollectionChanged)this.lbKeycodeList.Items).CollectionChanged += lbKeycodeList_CollectionChanged;
         }
 
         /// <summary>
@@ -224,8 +224,7 @@ namespace CalleVan
                 return;
             }
             
-            KeyCode curItem;
-            curItem = (KeyCode)e.Row.Item;
+            KeyCode curItem = (KeyCode)e.Row.Item;
             if (curItem == null)
             {
                 e.Cancel = true;
@@ -298,7 +297,6 @@ namespace CalleVan
             bool canInsert = true;
             string keyName;
             int code;
-            MyKeyboardHook hook = (MyKeyboardHook)sender;
 
             System.Console.WriteLine("HandleKeyDown: {0:x}", (int)e.KeyData);
 
@@ -332,8 +330,7 @@ namespace CalleVan
                     else
                     {
                         // Check _keycodeList size
-                        int curSize = 0;
-                        curSize = getCurrentKeycodeSize();
+                        int curSize = getCurrentKeycodeSize();
                         // At the size limit, recording is stopped directly by unchecking the
                         // toggle and removing the hook, without going through the Record command,
                         // so the reset that the command does is done here too. The key is
@@ -426,7 +423,6 @@ namespace CalleVan
             bool pressStatus = false;
             string keyName;
             int code;
-            MyKeyboardHook hook = (MyKeyboardHook)sender;
 
             System.Console.WriteLine("HandleKeyUp: {0:x}", (int)e.KeyData);
 
@@ -486,8 +482,8 @@ namespace CalleVan
         {
             // Record_Executed uses _kbHook, so recording depends on this handler having run.
             _kbHook = new MyKeyboardHook(true);
-            _kbHook.KeyDown += new System.Windows.Forms.KeyEventHandler(HandleKeyDown);
-            _kbHook.KeyUp += new System.Windows.Forms.KeyEventHandler(HandleKeyUp);
+            _kbHook.KeyDown += HandleKeyDown;
+            _kbHook.KeyUp += HandleKeyUp;
 
         }
 
@@ -764,7 +760,6 @@ namespace CalleVan
             // The header Grid's second child is the TextBox, per the XAML layout.
             MenuItem item = sender as MenuItem;
             Grid delayGrid = item.Header as Grid;
-            int count =  delayGrid.Children.Count;
             UIElement control = delayGrid.Children[1];
             TextBox tb = control as TextBox;
             _delayText = tb.Text;
@@ -786,7 +781,6 @@ namespace CalleVan
         {
             MenuItem item = sender as MenuItem;
             Grid delayGrid = item.Header as Grid;
-            int count = delayGrid.Children.Count;
             UIElement control = delayGrid.Children[1];
             TextBox tb = control as TextBox;
             _delayText = tb.Text;

@@ -79,10 +79,10 @@ namespace CalleVan
             // Open must stay first and Exit second, matching the order passed to AddRange above.
             this._menuItemOpen.Index = 0;
             this._menuItemOpen.Text = Properties.Resources.SystemTrayOpen;
-            this._menuItemOpen.Click += new EventHandler(menuItemOpen_Click);
+            this._menuItemOpen.Click += menuItemOpen_Click;
             this._menuItemExit.Index = 1;
             this._menuItemExit.Text = Properties.Resources.SystemTrayExit;
-            this._menuItemExit.Click += new EventHandler(menuItemExit_Click);
+            this._menuItemExit.Click += menuItemExit_Click;
 
             this._nIcon = new WinForms.NotifyIcon();
             this._nIcon.Icon = Properties.Resources.CalleVan;
@@ -768,7 +768,7 @@ namespace CalleVan
 						// reports 50.
 						if (cur.ButtonShape == 0xFF || cur.ButtonShape == 0xFE || cur.ProgramMode == (byte)SingleKey.Mode.MODE_DEFAULT) // Interval, NA, Default
 						{
-                            (sender as BackgroundWorker).ReportProgress((++k * 100 / keyboardModel.TotalKeys));
+                            worker.ReportProgress((++k * 100 / keyboardModel.TotalKeys));
                             continue;
 						}
                         // macroData is reused for every key. numData restarts at 0, and only the
@@ -784,28 +784,28 @@ namespace CalleVan
 							switch (iValue)
 							{
 								case 0: // Multimedia_Play
-									macroData[numData++] = (Byte)0xC3;
+									macroData[numData++] = 0xC3;
                                     break;
 								case 1: // Multimedia_NextTrack
-									macroData[numData++] = (Byte)0xC0;
+									macroData[numData++] = 0xC0;
                                     break;
 								case 2: // Multimedia_PrevTrack
-									macroData[numData++] = (byte)0xC1;
+									macroData[numData++] = 0xC1;
                                     break;
 								case 3: // Multimedia_VolUp
-									macroData[numData++] = (byte)0xC7;
+									macroData[numData++] = 0xC7;
                                     break;
 								case 4: // Multimedia_VolDown
-									macroData[numData++] = (byte)0xC8;
+									macroData[numData++] = 0xC8;
                                     break;
 								case 5: // Multimedia_Mute
-									macroData[numData++] = (byte)0xC4;
+									macroData[numData++] = 0xC4;
                                     break;
 								case 6: // Multimedia_MyComputer
-									macroData[numData++] = (byte)0xD0;
+									macroData[numData++] = 0xD0;
                                     break;
 								case 7: // Multimedia_Calculator
-									macroData[numData++] = (byte)0xCF;
+									macroData[numData++] = 0xCF;
                                     break;
 							}
 						}
@@ -815,101 +815,101 @@ namespace CalleVan
 							switch (iValue)
 							{
 								case 0: // Shortcut-CtrlAltDel
-									macroData[numData++] = (Byte)0xE0; // Left Ctrl
-									macroData[numData++] = (Byte)0xE2; // Left Alt
-									macroData[numData++] = (Byte)0x4C; // Del
-									macroData[numData++] = (Byte)0x4C; // Del
-									macroData[numData++] = (Byte)0xE2; // Left Alt
-									macroData[numData++] = (Byte)0xE0; // Left Ctrl
+									macroData[numData++] = 0xE0; // Left Ctrl
+									macroData[numData++] = 0xE2; // Left Alt
+									macroData[numData++] = 0x4C; // Del
+									macroData[numData++] = 0x4C; // Del
+									macroData[numData++] = 0xE2; // Left Alt
+									macroData[numData++] = 0xE0; // Left Ctrl
                                     break;
 								case 1: // Shortcut-CloseWindow
-									macroData[numData++] = (Byte)0xE2; // Left Alt
-									macroData[numData++] = (Byte)0x3D; // F4
-									macroData[numData++] = (Byte)0x3D; // F4
-									macroData[numData++] = (Byte)0xE2; // Left Alt
+									macroData[numData++] = 0xE2; // Left Alt
+									macroData[numData++] = 0x3D; // F4
+									macroData[numData++] = 0x3D; // F4
+									macroData[numData++] = 0xE2; // Left Alt
                                     break;
 								case 2: // Shortcut-MaxWindow
-									macroData[numData++] = (byte)0xE3; // Left GUI
-									macroData[numData++] = (Byte)0x52; // Up Arrow
-									macroData[numData++] = (Byte)0x52; // Up Arrow
-									macroData[numData++] = (byte)0xE3; // Left GUI
+									macroData[numData++] = 0xE3; // Left GUI
+									macroData[numData++] = 0x52; // Up Arrow
+									macroData[numData++] = 0x52; // Up Arrow
+									macroData[numData++] = 0xE3; // Left GUI
                                     break;
 								case 3: // Shortcut-MinWindow
-									macroData[numData++] = (byte)0xE3; // Left GUI
-									macroData[numData++] = (Byte)0x51; // Down Arrow
-									macroData[numData++] = (Byte)0x51; // Down Arrow
-									macroData[numData++] = (byte)0xE3; // Left GUI
+									macroData[numData++] = 0xE3; // Left GUI
+									macroData[numData++] = 0x51; // Down Arrow
+									macroData[numData++] = 0x51; // Down Arrow
+									macroData[numData++] = 0xE3; // Left GUI
                                     break;
 								case 4: // Shortcut-MinAllWindows
-									macroData[numData++] = (Byte)0xE3; // Left GUI
-									macroData[numData++] = (Byte)0x10; // M
-									macroData[numData++] = (Byte)0x10; // M
-									macroData[numData++] = (Byte)0xE3; // Left GUI
+									macroData[numData++] = 0xE3; // Left GUI
+									macroData[numData++] = 0x10; // M
+									macroData[numData++] = 0x10; // M
+									macroData[numData++] = 0xE3; // Left GUI
                                     break;
 								case 5: // Shortcut-NextTabInBrowser
-									macroData[numData++] = (Byte)0xE0; // Left Ctrl
-									macroData[numData++] = (Byte)0x2B; // Tab
-									macroData[numData++] = (Byte)0x2B; // Tab
-									macroData[numData++] = (Byte)0xE0; // Left Ctrl
+									macroData[numData++] = 0xE0; // Left Ctrl
+									macroData[numData++] = 0x2B; // Tab
+									macroData[numData++] = 0x2B; // Tab
+									macroData[numData++] = 0xE0; // Left Ctrl
                                     break;
 								case 6: // Shortcut-PrevTabInBrower
-									macroData[numData++] = (Byte)0xE0; // Left Ctrl
-									macroData[numData++] = (Byte)0xE1; // Left Shift
-									macroData[numData++] = (Byte)0x2B; // Tab
-									macroData[numData++] = (Byte)0x2B; // Tab
-									macroData[numData++] = (Byte)0xE1; // Left Shift					
-									macroData[numData++] = (Byte)0xE0; // Left Ctrl
+									macroData[numData++] = 0xE0; // Left Ctrl
+									macroData[numData++] = 0xE1; // Left Shift
+									macroData[numData++] = 0x2B; // Tab
+									macroData[numData++] = 0x2B; // Tab
+									macroData[numData++] = 0xE1; // Left Shift					
+									macroData[numData++] = 0xE0; // Left Ctrl
                                     break;
 								case 7: // Shortcut-ShowDesktop
-									macroData[numData++] = (Byte)0xE3; // Windows
-									macroData[numData++] = (Byte)0x07; // D
-									macroData[numData++] = (Byte)0x07; // D
-									macroData[numData++] = (Byte)0xE3; // Windows
+									macroData[numData++] = 0xE3; // Windows
+									macroData[numData++] = 0x07; // D
+									macroData[numData++] = 0x07; // D
+									macroData[numData++] = 0xE3; // Windows
                                     break;
 								case 8: // Shortcut-TaskManager
-									macroData[numData++] = (Byte)0xE0; // Left Ctrl
-									macroData[numData++] = (Byte)0xE1; // Left Shift
-									macroData[numData++] = (Byte)0x29; // Esc
-									macroData[numData++] = (Byte)0x29; // Esc
-									macroData[numData++] = (Byte)0xE1; // Left Shift					
-									macroData[numData++] = (Byte)0xE0; // Left Ctrl
+									macroData[numData++] = 0xE0; // Left Ctrl
+									macroData[numData++] = 0xE1; // Left Shift
+									macroData[numData++] = 0x29; // Esc
+									macroData[numData++] = 0x29; // Esc
+									macroData[numData++] = 0xE1; // Left Shift					
+									macroData[numData++] = 0xE0; // Left Ctrl
                                     break;
 								case 9: // Shortcut-Copy
-									macroData[numData++] = (Byte)0xE0; // Left Ctrl
-									macroData[numData++] = (Byte)0x06; // C
-									macroData[numData++] = (Byte)0x06; // C
-									macroData[numData++] = (Byte)0xE0; // Left Ctrl
+									macroData[numData++] = 0xE0; // Left Ctrl
+									macroData[numData++] = 0x06; // C
+									macroData[numData++] = 0x06; // C
+									macroData[numData++] = 0xE0; // Left Ctrl
                                     break;
 								case 10: // Shortcut-Cut
-									macroData[numData++] = (Byte)0xE0; // Left Ctrl
-									macroData[numData++] = (Byte)0x1B; // X
-									macroData[numData++] = (Byte)0x1B; // X
-									macroData[numData++] = (Byte)0xE0; // Left Ctrl
+									macroData[numData++] = 0xE0; // Left Ctrl
+									macroData[numData++] = 0x1B; // X
+									macroData[numData++] = 0x1B; // X
+									macroData[numData++] = 0xE0; // Left Ctrl
                                     break;
 								case 11: // Shortcut-Paste
-									macroData[numData++] = (Byte)0xE0; // Left Ctrl
-									macroData[numData++] = (Byte)0x19; // V
-									macroData[numData++] = (Byte)0x19; // V
-									macroData[numData++] = (Byte)0xE0; // Left Ctrl
+									macroData[numData++] = 0xE0; // Left Ctrl
+									macroData[numData++] = 0x19; // V
+									macroData[numData++] = 0x19; // V
+									macroData[numData++] = 0xE0; // Left Ctrl
                                     break;
 								case 12: // Shortcut-Undo
-									macroData[numData++] = (Byte)0xE0; // Left Ctrl
-									macroData[numData++] = (Byte)0x1D; // Z
-									macroData[numData++] = (Byte)0x1D; // Z
-									macroData[numData++] = (Byte)0xE0; // Left Ctrl
+									macroData[numData++] = 0xE0; // Left Ctrl
+									macroData[numData++] = 0x1D; // Z
+									macroData[numData++] = 0x1D; // Z
+									macroData[numData++] = 0xE0; // Left Ctrl
                                     break;
 								case 13: // Shortcut-Redo
-									macroData[numData++] = (Byte)0xE0; // Left Ctrl
-									macroData[numData++] = (Byte)0x1C; // Y
-									macroData[numData++] = (Byte)0x1C; // Y
-									macroData[numData++] = (Byte)0xE0; // Left Ctrl
+									macroData[numData++] = 0xE0; // Left Ctrl
+									macroData[numData++] = 0x1C; // Y
+									macroData[numData++] = 0x1C; // Y
+									macroData[numData++] = 0xE0; // Left Ctrl
                                     break;
 
 								case 14: // Shortcut-Lock
-									macroData[numData++] = (Byte)0xE3; // Left GUI
-									macroData[numData++] = (Byte)0x0F; // L
-									macroData[numData++] = (Byte)0x0F; // L
-									macroData[numData++] = (Byte)0xE3; // Left GUI
+									macroData[numData++] = 0xE3; // Left GUI
+									macroData[numData++] = 0x0F; // L
+									macroData[numData++] = 0x0F; // L
+									macroData[numData++] = 0xE3; // Left GUI
                                     break;
 
 							}
@@ -954,7 +954,7 @@ namespace CalleVan
                             worker.ReportProgress(0, message);
                             return;
 						}
-                        (sender as BackgroundWorker).ReportProgress((++k * 100 / keyboardModel.TotalKeys));
+                        worker.ReportProgress((++k * 100 / keyboardModel.TotalKeys));
                     }
                         
 				}
@@ -1001,7 +1001,7 @@ namespace CalleVan
                 int k = 0;
                 foreach (SingleKey cur in keyboardModel.Keys)
                 {
-                    (sender as BackgroundWorker).ReportProgress((++k * 100 / (keyboardModel.TotalKeys + 1)));
+                    worker.ReportProgress((++k * 100 / (keyboardModel.TotalKeys + 1)));
                     if (cur.ButtonShape != 0xFF && cur.ButtonShape != 0xFD) // Interval, NA, Default
                     {
                         System.Drawing.Color c = cur.LedCustomizedColor;
@@ -1031,7 +1031,7 @@ namespace CalleVan
                 ret = hidUtility.saveLedColor();
                 if (ret == 0)
                 {
-                    (sender as BackgroundWorker).ReportProgress(100);
+                    worker.ReportProgress(100);
                 }
                 else
                 {
@@ -1121,7 +1121,7 @@ namespace CalleVan
                 foreach (var cur in keyboardModel.Keys)
                 {
                     // Imported colors are made fully opaque.
-                    System.Drawing.Color c = System.Drawing.Color.FromArgb(255, (int)rgbBuf[cur.Index * 3], (int)rgbBuf[cur.Index * 3 + 1], (int)rgbBuf[cur.Index * 3 + 2]);
+                    System.Drawing.Color c = System.Drawing.Color.FromArgb(255, rgbBuf[cur.Index * 3], rgbBuf[cur.Index * 3 + 1], rgbBuf[cur.Index * 3 + 2]);
                     cur.setLedCustomizedColor(c);
                     
                     
@@ -1199,14 +1199,14 @@ namespace CalleVan
         {
             byte[] coreBuf = Enumerable.Repeat((byte)0xFF, 32).ToArray();
             byte[] macroKeys = new byte[3];
-            byte[] macroBuf = Enumerable.Repeat((byte)0xFF, Constants.CodeLimit * 3).ToArray(); ;
+            byte[] macroBuf = Enumerable.Repeat((byte)0xFF, Constants.CodeLimit * 3).ToArray();
             int first = 0;
             coreBuf[0] = 0x19;
             coreBuf[1] = 0x78;
             coreBuf[2] = 0x12;
             coreBuf[3] = 0x13;
             coreBuf[4] = 0x01;
-            coreBuf[5] = (Byte)keyboardModel.ModelType;
+            coreBuf[5] = keyboardModel.ModelType;
 
             coreBuf[13] = (Byte)keyboardModel.LedOption;
             coreBuf[14] = keyboardModel.LedSpeed;
@@ -1274,8 +1274,7 @@ namespace CalleVan
             {
                 return;
             }
-            string fileName = fdlg.FileName;
-            int ret = saveMainFile(fileName); 
+            saveMainFile(fdlg.FileName);
             
         }
 

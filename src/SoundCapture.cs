@@ -57,7 +57,7 @@ namespace CalleVan
 
         public void assignEventHandler(EventHandler<FftEventArgs> func)
         {
-            sampleAggregator.FftCalculated += new EventHandler<FftEventArgs>(func);
+            sampleAggregator.FftCalculated += func;
         }
 
         public void startCapture()
