@@ -1383,7 +1383,7 @@ namespace CalleVan
             }
         }
 
-        public int[] KeysPerRow = new int[6];
+        public int[] KeysPerRow = new int[TotalRows];
 
         /// <summary>
         /// Order matters here: profiles must exist before KeysPerRow is counted, and TotalColumns
@@ -1420,7 +1420,7 @@ namespace CalleVan
                 this.KeysArray.Add(this.CreateKeys(i));
             }
 
-            for (int row = 0; row < 6; row++)
+            for (int row = 0; row < TotalRows; row++)
             {
                 KeysPerRow[row] = 0;
             }
@@ -1672,7 +1672,7 @@ namespace CalleVan
 
             // Each row passes its own centre and offset and then post-increments it. A row that
             // has finished keeps returning false and only re-clears its row ends.
-            for (int i = 0; i < 6; ++i)
+            for (int i = 0; i < TotalRows; ++i)
             {
                 if (this.continueLaserEffect(i, ExplosionCenterLegendIndex[i], this.ExplosionCenterLegendOffset[i]++))
                 {
@@ -1779,7 +1779,7 @@ namespace CalleVan
                     {
                         n -= TotalColumns;
                     }
-                    if (key.Column == t && key.ButtonShape != 253 && key.ButtonShape != 255)
+                    if (key.Column == t && key.ButtonShape != Constants.NO_LED && key.ButtonShape != 255)
                     {
                         key.changeColor(RainbowRGB[n]);
                     }
@@ -1992,7 +1992,7 @@ namespace CalleVan
             int counter = 0;
             int[] musicLevels = new int[6];
             byte[] musicBytes = new byte[6];
-            for (int row = 0; row < 6; ++row)
+            for (int row = 0; row < TotalRows; ++row)
             {
                 // Row 0 (bass) has full scale 130, the other rows 100. Anything louder is cut to
                 // full scale, so every row's bar is at most its row length.

@@ -388,7 +388,7 @@ namespace CalleVan
             SingleKey cur = btn.DataContext as SingleKey;
             // Outside macro mode, only LedOption 7 highlights keys, and never keys with
             // ButtonShape 253 or 255. HighlightChanged makes the next tick repaint the key.
-            if (keyboardModel.MacroMode || (this.keyboardModel.LedOption == 7 && cur.ButtonShape != 253 && cur.ButtonShape != 255))
+            if (keyboardModel.MacroMode || (this.keyboardModel.LedOption == 7 && cur.ButtonShape != Constants.NO_LED && cur.ButtonShape != 255))
             {
                 cur.Highlight = true;
                 cur.HighlightChanged = true;
@@ -611,7 +611,7 @@ namespace CalleVan
             {
                 Button btn = sender as Button;
                 _TargetKey = btn.DataContext as SingleKey;
-                if (this.keyboardModel.LedOption == 7 && (_TargetKey.ButtonShape == 253 || _TargetKey.ButtonShape == 255))
+                if (this.keyboardModel.LedOption == 7 && (_TargetKey.ButtonShape == Constants.NO_LED || _TargetKey.ButtonShape == 255))
                 {
                     e.Handled = true;
                     return;
@@ -1002,7 +1002,7 @@ namespace CalleVan
                 foreach (SingleKey cur in keyboardModel.Keys)
                 {
                     worker.ReportProgress((++k * 100 / (keyboardModel.TotalKeys + 1)));
-                    if (cur.ButtonShape != 0xFF && cur.ButtonShape != 0xFD) // Interval, NA, Default
+                    if (cur.ButtonShape != 0xFF && cur.ButtonShape != Constants.NO_LED) // Interval, NA, Default
                     {
                         System.Drawing.Color c = cur.LedCustomizedColor;
                         if (c.ToArgb() == Constants.NO_Color.ToArgb())
