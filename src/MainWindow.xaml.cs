@@ -158,8 +158,8 @@ namespace CalleVan
                 {
                     return;
                 }
-                // MacroWindow edits this key's _keyCodeList in place. ShowDialog blocks until it
-                // closes, and nothing is copied back afterwards.
+                // The macro page edits a copy of this key's _keyCodeList, which MacroWindow's OK
+                // hands to the key. ShowDialog blocks until the window closes.
                 this.macroWindow = new MacroWindow(_TargetKey, this);
                 this.macroWindow.Owner = Application.Current.MainWindow;
                 this.macroWindow.labelLegend.Content = _TargetKey.Legend;
